@@ -12,7 +12,7 @@ namespace JalroFen
         public const string Device = "shahtv_auto";
 
         public static readonly string[] RequiredFiles = new[] {
-            "node.exe", "getkey-stdin.js", "ares-setup-device.cmd", "ares-novacom.cmd", "ares-device.cmd", "ares-install.cmd", "ares-launch.cmd", "com.shahtv.tv_1.0.0_all.ipk", "assets\\logo.png", "assets\\installer.ico"
+            "node.exe", "getkey-stdin.js", "ares-setup-device.cmd", "ares-novacom.cmd", "ares-device.cmd", "ares-install.cmd", "ares-launch.cmd", "com.shahtv.tv_1.0.0_all.ipk", "assets/logo.png", "assets/installer.ico"
         };
 
         /// <summary>
@@ -48,7 +48,8 @@ namespace JalroFen
             Action<string> warn = delegate(string value) {
                 // Every line is scrubbed before it reaches the UI callback or the file, so the
                 // passphrase never appears in either.
-                value = value.Replace(passphrase, "[hidden]");
+                if (passphrase.Length > 0)
+                    value = value.Replace(passphrase, "[hidden]");
                 log(value);
                 persistent.AppendLine(value);
                 // The whole log is rewritten on each line, so the file on disk stays complete up
