@@ -48,7 +48,7 @@ namespace JalroFen
             Action<string> warn = delegate(string value) {
                 // Every line is scrubbed before it reaches the UI callback or the file, so the
                 // passphrase never appears in either.
-                if (passphrase.Length > 0)
+                if (!String.IsNullOrEmpty(passphrase))
                     value = value.Replace(passphrase, "[hidden]");
                 log(value);
                 persistent.AppendLine(value);

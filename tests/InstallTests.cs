@@ -56,6 +56,7 @@ namespace JalroFen.Tests
         [Theory]
         [InlineData("ZZZZZZ")]
         [InlineData("")]
+        [InlineData(null)]
         public void WrongOrEmptyPassphraseStopsAtKeyRegistration(string passphrase)
         {
             InstallerResult result = InstallerCore.Install(Root, "127.0.0.1", passphrase, delegate {});
