@@ -45,7 +45,7 @@ namespace JalroFen
             Directory.CreateDirectory(logs);
             string logPath = Path.Combine(logs, "install-" + DateTime.Now.ToString("yyyyMMdd-HHmmss") + ".log");
             StringBuilder persistent = new StringBuilder();
-            Action<string> warn = delegate(string value) {
+            Action<string> logLine = delegate(string value) {
                 // Every line is scrubbed before it reaches the UI callback or the file, so the
                 // passphrase never appears in either.
                 if (!String.IsNullOrEmpty(passphrase))
@@ -59,28 +59,28 @@ namespace JalroFen
 
             try
             {
-                warn("Starting LG webOS installation workflow...");
+                logLine("Starting LG webOS installation workflow...");
                 // Clears a leftover profile from an earlier run; its result is ignored because the
                 // profile may not exist.
                 RunProcess(Path.Combine(root, "ares-setup-device.cmd"), "-r " + Quote(Device), root, null, 120000);
                 CommandResult registration = RunProcess(Path.Combine(root, "ares-setup-device.cmd"), "-a " + Quote(Device) + " -i " + Quote("host=" + ip) + " -i " + Quote("port=9922") + " -i " + Quote("username=prisoner") + " -i " + Quote("description=JALLEMEX_TV_LG_webOS"), root, null, 120000);
                 if (registration.ExitCode != 0) return InstallerResult.Fail("The TV device profile could not be registered. Check the IP address and CLI configuration.");
-                warn("TV device profile registered.");
+                logLine("TV device profile registered.");
 
-                warn("Requesting and registering the Developer Mode key (passphrase hidden)...");
+                logLine("Requesting and registering the Developer Mode key (passphrase hidden)...");
                 // The passphrase goes through stdin, not the arguments, so it never shows in the
                 // logged command line.
                 CommandResult key = RunProcess(Path.Combine(root, "node.exe"), Quote(Path.Combine(root, "getkey-stdin.js")), root, passphrase + Environment.NewLine, 120000);
-                if (!String.IsNullOrWhiteSpace(key.Output)) warn(key.Output.Trim());
+                if (!String.IsNullOrWhiteSpace(key.Output)) logLine(key.Output.Trim());
                 // Success needs both exit code 0 and a line consisting only of
                 // SHAHTV_KEY_REGISTERED.
                 if (key.ExitCode != 0 || !System.Text.RegularExpressions.Regex.IsMatch(key.Output ?? "", "(?m)^SHAHTV_KEY_REGISTERED\\s*$")) return InstallerResult.Fail("Developer key registration failed. Check Key Server and the current six-character passphrase.");
 
-                if (!RunCli(root, "ares-device.cmd", "--device " + Quote(Device) + " --system-info", null, warn, false)) return InstallerResult.Fail("TV authentication failed. Recheck the current TV passphrase, Developer Mode session and Key Server; then retry.");
-                if (!RunCli(root, "ares-install.cmd", "--device " + Quote(Device) + " " + Quote(Path.Combine(root, "com.shahtv.tv_1.0.0_all.ipk")), null, warn, false)) return InstallerResult.Fail("The IPK package could not be installed.");
-                if (!RunCli(root, "ares-launch.cmd", "--device " + Quote(Device) + " " + Quote("com.shahtv.tv"), null, warn, false)) return InstallerResult.Fail("The app installed, but the launch command failed.");
+                if (!RunCli(root, "ares-device.cmd", "--device " + Quote(Device) + " --system-info", null, logLine, false)) return InstallerResult.Fail("TV authentication failed. Recheck the current TV passphrase, Developer Mode session and Key Server; then retry.");
+                if (!RunCli(root, "ares-install.cmd", "--device " + Quote(Device) + " " + Quote(Path.Combine(root, "com.shahtv.tv_1.0.0_all.ipk")), null, logLine, false)) return InstallerResult.Fail("The IPK package could not be installed.");
+                if (!RunCli(root, "ares-launch.cmd", "--device " + Quote(Device) + " " + Quote("com.shahtv.tv"), null, logLine, false)) return InstallerResult.Fail("The app installed, but the launch command failed.");
 
-                warn("Installation and launch completed successfully.");
+                logLine("Installation and launch completed successfully.");
                 return InstallerResult.Ok();
             }
             finally
