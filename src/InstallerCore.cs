@@ -168,7 +168,7 @@ namespace JalroFen
                 foreach (System.Net.NetworkInformation.UnicastIPAddressInformation addr in nic.GetIPProperties().UnicastAddresses)
                 {
                     // IPv4 only, skipping 169.254.x.x link-local addresses.
-                    if (addr.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork && !addr.Address.ToString().StartsWith("169.254.")) result.Add(addr.Address.ToString());
+                    if (addr.Address.AddressFamily == AddressFamily.InterNetwork && !addr.Address.ToString().StartsWith("169.254.")) result.Add(addr.Address.ToString());
                 }
             }
             // Callers always get at least one entry; "Not detected" stands in when nothing
